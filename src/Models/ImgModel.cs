@@ -1,0 +1,7 @@
+namespace testShell.Models
+{
+    public class ImgModel
+    {
+        public string ImgUrl { get; set; }
+    }
+}
