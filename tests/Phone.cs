@@ -16,7 +16,7 @@ namespace testShell.Tests
 
         readonly WebApplication server;
         object screen;
-        MethodInfo doLine, quit;
+        MethodInfo doLine, text, quit;
 
         public Store Store { get; }
         public string Url { get; }
@@ -42,11 +42,15 @@ namespace testShell.Tests
             screen = type.GetMethod("Start").Invoke(null, new object[] { Url });
             doLine = type.GetMethod("Do");
             quit = type.GetMethod("Quit");
-            Screen = (string)type.GetMethod("Text").Invoke(screen, null);
+            text = type.GetMethod("Text");
+            Look();
             if (skipUpdate)
                 Tap("取消");
             return this;
         }
+
+        /// <summary>Reads the screen again, once the app has settled.</summary>
+        public string Look() => Screen = (string)text.Invoke(screen, null);
 
         public string Do(string line) => Screen = (string)doLine.Invoke(screen, new object[] { line });
 
@@ -59,8 +63,8 @@ namespace testShell.Tests
         /// <summary>The number of the nth element whose text is the given text, else that holds it.</summary>
         public string Number(string text, int nth = 0)
         {
-            var numbered = Screen.Split('\n').Select(line => Regex.Match(line, @"^\[(\d+)\] (?:[^:]+: )?(.*)$")).Where(m => m.Success).ToList();
-            var found = numbered.Where(m => m.Groups[2].Value.Trim() == text).ToList();
+            var numbered = Screen.Split('\n').Select(line => Regex.Match(line, @"^\[(\d+)\] ((?:[^:]+: )?(.*))$")).Where(m => m.Success).ToList();
+            var found = numbered.Where(m => m.Groups[3].Value.Trim() == text).ToList();
             if (found.Count <= nth)
                 found = numbered.Where(m => m.Groups[2].Value.Contains(text)).ToList();
             Assert.True(found.Count > nth, "no element '" + text + "' on the screen:\n" + Screen);
@@ -116,6 +120,8 @@ namespace testShell.Tests
                 string answer = right(q) ? q.rightAnswer : q.rightAnswer == "A" ? "B" : q.questionsType == 5 ? (q.rightAnswer == "Y" ? "N" : "Y") : "A";
                 foreach (char key in answer)
                     Tap(q.questionsType == 5 ? (key == 'Y' ? "A.正确" : "B.错误") : key + ".");
+                // A single or true/false answer moves on by itself (or, on the last, asks to hand in).
+                Assert.True(q.questionsType == 2 || !Screen.Contains(position) || Screen.Contains("您确定要交卷吗"), Screen);
                 if (Screen.Contains(position) && !Screen.Contains("您确定要交卷吗"))
                     Tap(Screen.Contains("轮播: 下一项") ? "轮播: 下一项" : "交卷");
             }

@@ -110,6 +110,9 @@ namespace Host
                 case Button button:
                     lines.Add(new Line("按钮: " + Plain(button.Text) + (button.IsEnabled ? "" : " (不可用)"), button.IsEnabled ? () => ((IButtonController)button).SendClicked() : null));
                     return;
+                case Image image when image.Source != null:
+                    lines.Add(new Line("图片: " + Source(image.Source)));
+                    return;
                 case ImageButton imageButton:
                     lines.Add(new Line("图片按钮: " + Source(imageButton.Source), imageButton.IsEnabled ? () => ((IButtonController)imageButton).SendClicked() : null));
                     return;
