@@ -8,6 +8,9 @@ using Microsoft.AspNetCore.Builder;
 using StubServer;
 using Xunit;
 
+// The app keeps static state and MessagingCenter is global: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace testShell.Tests
 {
     public sealed class Phone : IDisposable
