@@ -54,12 +54,7 @@ namespace testShell.Tests
         [Fact]
         public void Job05_home_shows_progress_and_header_counts_and_clears_the_marks()
         {
-            using var p = new Phone();
-            p.Start();
-            p.ChooseBank();
-            p.Register(Phone1);
-            p.Buy(Phone1);
-            p.Tap("刷题");
+            using var p = Phone.WithBoughtBank();
             p.Tap("安全生产法律法规");
             p.Tap("下一题");
             p.Do("back");
@@ -137,12 +132,7 @@ namespace testShell.Tests
         [Fact]
         public void Job08_practises_a_topic_in_a_bought_bank()
         {
-            using var p = new Phone();
-            p.Start();
-            p.ChooseBank();
-            p.Register(Phone1);
-            p.Buy(Phone1);
-            p.Tap("刷题");
+            using var p = Phone.WithBoughtBank();
             p.Tap("安全生产法律法规");
             p.Has("页面: 在线练习", "知识点: 安全生产法律法规 | 剩余 4 题", "第 1 题:", "对本单位的安全生产工作全面负责");
             p.Tap("A.安全管理部门负责人");
@@ -192,12 +182,7 @@ namespace testShell.Tests
         [Fact]
         public void Job10_a_practised_question_is_added_to_and_removed_from_the_favourites()
         {
-            using var p = new Phone();
-            p.Start();
-            p.ChooseBank();
-            p.Register(Phone1);
-            p.Buy(Phone1);
-            p.Tap("刷题");
+            using var p = Phone.WithBoughtBank();
             p.Tap("安全生产法律法规");
             p.Tap("\ue611 收藏");
             p.Has("按钮: \ue60f 已收藏");
@@ -247,12 +232,7 @@ namespace testShell.Tests
         [Fact]
         public void Job12_a_mock_exam_is_answered_and_scored_by_the_banks_points()
         {
-            using var p = new Phone();
-            p.Start();
-            p.ChooseBank();
-            p.Register(Phone1);
-            p.Buy(Phone1);
-            p.Tap("刷题");
+            using var p = Phone.WithBoughtBank();
             p.Tap("进入考试");
             p.Has("页面: 模拟考试", "电脑随机：5 题", "题库总数 ：7 题", "标记已会：0 题", "剩余：7 题", "轮播: 第 1/5 项");
             p.Tap("考试信息");
@@ -267,12 +247,7 @@ namespace testShell.Tests
         [Fact]
         public void Job13_the_result_marks_questions_as_mastered_and_they_leave_later_exams()
         {
-            using var p = new Phone();
-            p.Start();
-            p.ChooseBank();
-            p.Register(Phone1);
-            p.Buy(Phone1);
-            p.Tap("刷题");
+            using var p = Phone.WithBoughtBank();
             p.Tap("进入考试");
             List<Question> asked = p.SitExam(q => q.questionsType != 2);
             p.Has("页面: 考试结果", "答对", "按钮: 全部标记已会");
@@ -296,12 +271,7 @@ namespace testShell.Tests
         [Fact]
         public void Job14_exam_records_list_the_attempts_newest_first_and_open_their_result()
         {
-            using var p = new Phone();
-            p.Start();
-            p.ChooseBank();
-            p.Register(Phone1);
-            p.Buy(Phone1);
-            p.Tap("刷题");
+            using var p = Phone.WithBoughtBank();
             p.Tap("进入考试");
             p.SitExam(q => false);
             p.Do("back");
@@ -318,11 +288,7 @@ namespace testShell.Tests
         [Fact]
         public void Job15_wrong_questions_of_exams_are_answered_again()
         {
-            using var p = new Phone();
-            p.Start();
-            p.ChooseBank();
-            p.Register(Phone1);
-            p.Buy(Phone1);
+            using var p = Phone.WithBoughtBank();
             p.Tap("错题");
             p.Has("此题库还没有错题，快去模拟考试一下吧");
             p.Tap("刷题");
@@ -417,12 +383,7 @@ namespace testShell.Tests
         [Fact]
         public void Job20_a_question_picture_opens_in_the_viewer_and_closes()
         {
-            using var p = new Phone();
-            p.Start();
-            p.ChooseBank();
-            p.Register(Phone1);
-            p.Buy(Phone1);
-            p.Tap("刷题");
+            using var p = Phone.WithBoughtBank();
             p.Tap("施工现场安全技术");
             p.Tap("https://www.exam-site.example/imgs/q/1.png");
             p.Has("弹窗: 图片浏览", "图片: https://www.exam-site.example/imgs/q/1.png");

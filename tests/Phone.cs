@@ -104,6 +104,18 @@ namespace testShell.Tests
             Tap("不选择");
         }
 
+        /// <summary>A start with the nationwide bank chosen and a registered user who bought it, on the 刷题 tab.</summary>
+        public static Phone WithBoughtBank(string phone = "13800000001")
+        {
+            var p = new Phone();
+            p.Start();
+            p.ChooseBank();
+            p.Register(phone);
+            p.Buy(phone);
+            p.Tap("刷题");
+            return p;
+        }
+
         /// <summary>The user of that phone buys the bank: the test's own call on the server's store.</summary>
         public void Buy(string phone, int tId = 1) => Store.MarkBought(Store.FindUser(phone).UserID, tId);
 

@@ -8,21 +8,10 @@ namespace testShell.Tests
     {
         const string Phone1 = "13800000001";
 
-        static Phone Bought(string geolocation = null)
-        {
-            var p = new Phone(geolocation);
-            p.Start();
-            p.ChooseBank();
-            p.Register(Phone1);
-            p.Buy(Phone1);
-            p.Tap("刷题");
-            return p;
-        }
-
         [Fact]
         public void Practice_checks_multiple_answers_in_any_order_true_false_and_unanswered()
         {
-            using var p = Bought();
+            using var p = Phone.WithBoughtBank();
             p.Tap("安全生产法律法规");
             p.Tap("显示答案");
             p.Has("未作答，答案：【B】");
@@ -47,7 +36,7 @@ namespace testShell.Tests
         [Fact]
         public void Exam_score_counts_the_right_answers_by_type_and_the_result_shows_Y_N_as_A_B()
         {
-            using var p = Bought();
+            using var p = Phone.WithBoughtBank();
             p.Tap("进入考试");
             List<Question> asked = p.SitExam(q => q.questionsType != 1);
             var points = new Dictionary<int, int> { [1] = 1, [2] = 2, [5] = 1 };
@@ -69,7 +58,7 @@ namespace testShell.Tests
         [Fact]
         public void An_exam_handed_in_unanswered_has_no_result()
         {
-            using var p = Bought();
+            using var p = Phone.WithBoughtBank();
             p.Tap("进入考试");
             p.Tap("交卷");
             p.Tap("交卷");
@@ -81,7 +70,7 @@ namespace testShell.Tests
         [Fact]
         public void The_bank_login_and_progress_come_back_after_a_restart()
         {
-            using var p = Bought();
+            using var p = Phone.WithBoughtBank();
             p.Tap("施工现场安全技术");
             p.Do("back");
             p.Has("施工现场安全技术 : 3 题 | 33%");
@@ -104,10 +93,10 @@ namespace testShell.Tests
         }
 
         [Fact]
-        public void A_login_elsewhere_sends_the_user_to_log_in_again()
+        public async Task A_login_elsewhere_sends_the_user_to_log_in_again()
         {
-            using var p = Bought();
-            new HttpClient().GetStringAsync(p.Url + "/login/passwordlogin?phoneNum=" + Phone1 + "&passWord=pw123456").Wait();
+            using var p = Phone.WithBoughtBank();
+            await new HttpClient().GetStringAsync(p.Url + "/login/passwordlogin?phoneNum=" + Phone1 + "&passWord=pw123456");
             p.Tap("安全生产法律法规");
             p.Has("输入: 手机号");
             p.Do("back");
@@ -120,7 +109,7 @@ namespace testShell.Tests
         [Fact]
         public void A_bank_no_longer_bought_sends_practice_to_the_pay_page()
         {
-            using var p = Bought();
+            using var p = Phone.WithBoughtBank();
             p.Tap("安全生产法律法规");
             p.Do("back");
             p.Store.Bought.Clear();
@@ -131,7 +120,7 @@ namespace testShell.Tests
         [Fact]
         public void A_logged_in_user_without_favourites_sees_the_empty_state()
         {
-            using var p = Bought();
+            using var p = Phone.WithBoughtBank();
             p.Tap("收藏");
             p.Has("您还没有收藏过试题");
         }
