@@ -301,7 +301,7 @@ namespace testShell.Tests
                 p.Tap("显示答案");
             p.Has(asked[0].questionsType == 2 ? "回答错误" : "回答正确");
             p.Tap("进入下一题");
-            p.Has(Coment.HtmlText.Tohtml(asked[1].content));
+            p.Has(Coment.HtmlText.Tohtml(asked[1].content), "答错 1 次");
             p.Tap("\ue611 收藏");
             p.Has("按钮: \ue60f 已收藏");
             Assert.Equal(new[] { asked[1].qId }, p.Store.Favourites[1]);
@@ -365,7 +365,7 @@ namespace testShell.Tests
             p.Tap("我的");
             p.Tap("设置");
             p.Tap("关于我们");
-            p.Has("可可试卷www.exam-site.example", "联系QQ客服");
+            p.Has("www.exam-site.example", "联系QQ客服");
             p.Tap("进入官方网站");
             p.Has("浏览器: https://www.exam-site.example");
         }

@@ -81,6 +81,7 @@ public class Store
     public readonly Dictionary<int, List<int>> Favourites = new();     // user -> qIds, order added
     public readonly List<Attempt> Attempts = new();
     public readonly Dictionary<(int userId, int tId), List<int>> Wrong = new();  // order added
+    public readonly Dictionary<(int userId, int qId), int> WrongTimes = new();    // wrong answers in exams
     public readonly Dictionary<int, HashSet<int>> YiHui = new();       // user -> qIds marked 已会
 
     public Store(SeedData data) { Data = data; }
@@ -323,7 +324,11 @@ public class Store
             Attempts.Add(a);
             var w = Get(Wrong, (uid, tId));
             foreach (var part in (yiCuo ?? "").Split('&', StringSplitOptions.RemoveEmptyEntries))
-                if (int.TryParse(part.Split('=')[0], out var id) && Q(id) != null && !w.Contains(id)) w.Add(id);
+                if (int.TryParse(part.Split('=')[0], out var id) && Q(id) != null)
+                {
+                    WrongTimes[(uid, id)] = WrongTimes.GetValueOrDefault((uid, id)) + 1;
+                    if (!w.Contains(id)) w.Add(id);
+                }
             return a.uaId.ToString();
         }
     }
@@ -380,7 +385,7 @@ public class Store
             int i = w.IndexOf(qId) + 1;   // qId 0 or unknown: -1 + 1 = first
             if (i >= w.Count) i = 0;
             var q = Q(w[i]);
-            return new { QuestionDt = new[] { q }, typeName = TopicName(q), wrongCount = w.Count, qCount = i + 1 };
+            return new { QuestionDt = new[] { q }, typeName = TopicName(q), wrongCount = w.Count, qCount = WrongTimes.GetValueOrDefault((uid, w[i])) };
         }
     }
 
