@@ -66,7 +66,7 @@ namespace testShell.Views
             {
                 string phoneNumber = this.phoneNumber.Text;
                 string password = this.password.Text;
-                if (phoneNumber != null && this.VerifyNum != null)
+                if (phoneNumber != null && password != null)
                 {
                     string content = await clientl.Execute(() => { return clientl.httpClient.GetStringAsync(App.HeadUrl + "/login/passwordlogin?phoneNum=" + phoneNumber + "&passWord=" + Uri.EscapeDataString(password ?? string.Empty)); });
                     if (content != null)

@@ -12,6 +12,7 @@ using Newtonsoft.Json;
 using Xamarin.Essentials;
 using System.IO;
 using System.Threading;
+using System.Globalization;
 
 namespace testShell.Views
 {
@@ -185,7 +186,7 @@ namespace testShell.Views
 
 					if (location != null)
 					{
-						string str = await clientl.Execute<string>(() => clientl.httpClient.GetStringAsync(App.HeadUrl + "/dingwei/index?lat=" + location.Latitude.ToString() + "&lon=" + location.Longitude.ToString()));
+						string str = await clientl.Execute<string>(() => clientl.httpClient.GetStringAsync(App.HeadUrl + "/dingwei/index?lat=" + location.Latitude.ToString(CultureInfo.InvariantCulture) + "&lon=" + location.Longitude.ToString(CultureInfo.InvariantCulture)));
 						if (str != null && str != "" && str.Split(',').Length > 1)
 						{
 							areaModel.Province = str.Split(',')[0];

@@ -167,19 +167,18 @@ namespace testShell.Views
                     List<pointItem> xmlInfos = new List<pointItem>();
                     xmlInfos = JsonConvert.DeserializeObject<List<pointItem>>(responses);
                     // Incremental path: same length and same first tId as the shown list. Rows are
-                    // replaced only where qId differs, so rows with a matching qId keep their old
-                    // counts and percentages. AllCountSpan and count are left as they were.
+                    // replaced where the last practised question, the count or the total differs.
+                    // AllCountSpan and count are left as they were.
                     if (pointItems.Count > 0 && pointItems.Count == xmlInfos.Count && pointItems[0].tId == xmlInfos[0].tId)
                     {
                         for (int i = 0; i < xmlInfos.Count; i++)
                         {
-                            if (pointItems[i].qId != xmlInfos[i].qId)
+                            if (pointItems[i].qId != xmlInfos[i].qId || pointItems[i].count != xmlInfos[i].count || pointItems[i].all != xmlInfos[i].all)
                             {
                                 // Progress as a 0..1 ratio rounded to two places for the
                                 // ProgressBar, e.g. count 7 of all 20 gives 0.35, shown as "35%".
-                                // If all is 0 the double division yields NaN or infinity, not an
-                                // exception.
-                                xmlInfos[i].baifen = Math.Round((double)xmlInfos[i].count / (double)xmlInfos[i].all, 2);
+                                // A topic with no questions has no progress.
+                                xmlInfos[i].baifen = xmlInfos[i].all > 0 ? Math.Round((double)xmlInfos[i].count / (double)xmlInfos[i].all, 2) : 0;
                                 if (xmlInfos[i].baifen != 0)
                                 {
                                     xmlInfos[i].baifenStr = (xmlInfos[i].baifen * 100).ToString() + "%";
@@ -206,7 +205,7 @@ namespace testShell.Views
                     foreach (var item in xmlInfos)
                     {
                         count += item.all;
-                        item.baifen = Math.Round((double)item.count / (double)item.all, 2);
+                        item.baifen = item.all > 0 ? Math.Round((double)item.count / (double)item.all, 2) : 0;
                         if (item.baifen != 0)
                         {
                             item.baifenStr = (item.baifen * 100).ToString() + "%";
@@ -222,7 +221,11 @@ namespace testShell.Views
                     activityIndicator.IsRunning = false;
                     activityIndicator.IsVisible = false;
                 }
-                catch { }
+                catch
+                {
+                    activityIndicator.IsRunning = false;
+                    activityIndicator.IsVisible = false;
+                }
                 GetHeadData(tId, UserID);
             }
         }

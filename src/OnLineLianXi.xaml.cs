@@ -19,7 +19,7 @@ namespace testShell.Views
     {
         public int questionsTypeInt { get; set; }
         public System.Collections.Generic.List<string> answerList { get; set; }
-        public LianXiModel lianXiModel { get; set; }
+        public LianXiModel lianXiModel { get; set; } = new LianXiModel();
         public int thisqId { get; set; }
         public int thistId { get; set; }
         private static int UserID;
@@ -53,6 +53,11 @@ namespace testShell.Views
             // Execute returns null when the request yields nothing usable; in that case no
             // question state is touched and only the spinner is stopped.
             string response = await clientl.Execute(() => clientl.httpClient.GetStringAsync(App.HeadUrl + "/oastudy/LianXiNewV1?" + "" + "Id=" + qId + "&UserID=" + UserId + "&tId=" + tId));
+            // A later tap has asked for another question meanwhile; its reply is the one shown.
+            if (qId != thisqId)
+            {
+                return;
+            }
             lianXiModel = new LianXiModel();
             if (response != null)
             {
@@ -72,9 +77,17 @@ namespace testShell.Views
                     {
                     }
 
-                    // Options are rebuilt before the header is filled; a null or failed
-                    // deserialize leaves Question unset and this line throws inside an async void
-                    // method.
+                    // A reply that holds no question leaves the page without one, as a failed
+                    // request does; the buttons then lead back home.
+                    if (lianXiModel == null || lianXiModel.Question == null || lianXiModel.Question.Count == 0)
+                    {
+                        lianXiModel = new LianXiModel();
+                        activityIndicator.IsRunning = false;
+                        activityIndicator.IsVisible = false;
+                        return;
+                    }
+
+                    // Options are rebuilt before the header is filled.
                     GetOptionsStr(lianXiModel.Question[0].questionsType, lianXiModel.Question[0].options, lianXiModel.Question[0].qId);
                     //加载试题
                     if (lianXiModel.BackModel.Count > 0)
@@ -119,9 +132,8 @@ namespace testShell.Views
                     {
                         comtentSpan.Text = htmlStr;
                     }
-                    // questionsImg is compared with "" only, so a null value here would throw on
-                    // the call above it rather than being skipped.
-                    if (lianXiModel.Question[0].questionsImg != "")
+                    // A question without its own picture has questionsImg null or empty.
+                    if (lianXiModel.Question[0].questionsImg != null && lianXiModel.Question[0].questionsImg != "")
                     {
                         ImageButton image = new ImageButton
                         {

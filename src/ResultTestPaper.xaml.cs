@@ -77,6 +77,12 @@ namespace testShell.Views
                             }
 
                         }
+                        // Not marked (no reply, or the server refused): the button can be tapped again.
+                        if (result != "ok")
+                        {
+                            bt.IsEnabled = true;
+                            bt.Text = "标记已会";
+                        }
                     }
                 }
                 else
@@ -112,7 +118,7 @@ namespace testShell.Views
                     return clientl.httpClient.PostAsync(App.HeadUrl + "/test/allyihui", content);
                 });
 
-                if (HttpResult.IsSuccessStatusCode)
+                if (HttpResult != null && HttpResult.IsSuccessStatusCode)
                 {
                     string result = await HttpResult.Content.ReadAsStringAsync();
                     if (result != "ok")
@@ -166,6 +172,11 @@ namespace testShell.Views
                         resultTestModel = JsonConvert.DeserializeObject<ResultTestModel>(result);
                     }
                     catch { }
+                    // A reply that is not a result shows nothing.
+                    if (resultTestModel == null)
+                    {
+                        return;
+                    }
                     //获取作答答案
                     string[] userAnswers = resultTestModel.uAnswer[0].Answers.Split('&');
                     Dictionary<int, string> aS = new Dictionary<int, string>();

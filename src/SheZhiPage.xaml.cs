@@ -31,6 +31,7 @@ namespace testShell.Views
             {
                 LoginUserModel userModel = JsonConvert.DeserializeObject<LoginUserModel>(File.ReadAllText(App.FolderPath + "/LoginUserModel.txt"));
                 phoneNum.Text = userModel.UPhoneNumber;
+                switchAccount.Text = "切换账号";
             }
             else
             {

@@ -36,10 +36,9 @@ namespace testShell.Views {
                     {
                         LoginUserModel LoginUserModelNew = JsonConvert.DeserializeObject<LoginUserModel>(loginItem);
 
-                        // If LoginUserModel is still null here, reading UserID throws. The empty
-                        // catch below then swallows it, so a login that arrives before the first
-                        // OnAppearing is dropped.
-                        if(LoginUserModelNew.UserID != LoginUserModel.UserID)
+                        // No user loaded yet (the page showed the logged-out view) counts as a
+                        // different user.
+                        if(LoginUserModel == null || LoginUserModelNew.UserID != LoginUserModel.UserID)
                         {
                             LoginUserModel = LoginUserModelNew;
                             // A different user has logged in. Resetting the stored position to 1
@@ -118,9 +117,9 @@ namespace testShell.Views {
 
         /// <summary>
         /// Loads the question at 1-based position num and resets the answer state. The method is
-        /// async void, so callers cannot await it, and rapid taps can start overlapping loads.
-        /// ShouCangShowNum is set before the request, so the arrow buttons count from the requested
-        /// number even if the load then fails.
+        /// async void, so callers cannot await it, and rapid taps can start overlapping loads; only
+        /// the reply for the number asked for last is shown. ShouCangShowNum is set before the
+        /// request, so the arrow buttons count from the requested number even if the load then fails.
         /// </summary>
         public async void GetQuessionByNum(int num)
         {
@@ -136,6 +135,10 @@ namespace testShell.Views {
                 
                 return clientl.httpClient.GetStringAsync(App.HeadUrl + "/Collect/TiaoZhuanShiTi?num=" + num.ToString() + "&UserID=" + LoginUserModel.UserID.ToString() + "&guid=" + LoginUserModel.activateGUID);
             });
+            if (num != ShouCangShowNum)
+            {
+                return;
+            }
             if( result != null)
             {
                 // The server replies "d" or an empty body when there is no question at this
@@ -159,6 +162,15 @@ namespace testShell.Views {
                         collectModel = JsonConvert.DeserializeObject<CollectModel>(result);
                     }
                     catch(Exception ex) { }
+                    // A reply that holds no question shows nothing new, as a failed request does,
+                    // and leaves collectModel null so that the next OnAppearing loads it again.
+                    if (collectModel == null || collectModel.question == null || collectModel.question.Count == 0)
+                    {
+                        collectModel = null;
+                        activityIndicator.IsRunning = false;
+                        activityIndicator.IsVisible = false;
+                        return;
+                    }
                     
                     //选项加载
                     GetOptionsStr(collectModel.question[0].questionsType, collectModel.question[0].options, collectModel.question[0].qId);
@@ -199,7 +211,7 @@ namespace testShell.Views {
                     }
 
                     //题干图片地址 
-                    if (collectModel.question[0].questionsImg != "")
+                    if (collectModel.question[0].questionsImg != null && collectModel.question[0].questionsImg != "")
                     {
                         ImageButton imageButton = new ImageButton
                         {
@@ -324,7 +336,11 @@ namespace testShell.Views {
 
         private async void ToolbarItem_Clicked(object sender, EventArgs e)
         {
-            await Browser.OpenAsync("https://www.quizsite.example/page/writeerro?id=" + collectModel.question[0].qId.ToString());
+            // Nothing to report before a question has loaded (logged out, or a failed load).
+            if (collectModel != null)
+            {
+                await Browser.OpenAsync("https://www.quizsite.example/page/writeerro?id=" + collectModel.question[0].qId.ToString());
+            }
         }
 
         private void CollectionView_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -510,7 +526,7 @@ namespace testShell.Views {
         /// </summary>
         private void Button_Clicked(object sender, EventArgs e)
         {
-            if (collectModel.question != null)
+            if (collectModel != null && collectModel.question != null)
             {
                 string selecteStr = collectModel.question[0].rightAnswer.Trim().ToUpper();
                 if(answerList == null)

@@ -18,7 +18,7 @@ namespace testShell.Views
 
         public List<string> answerList { get; set; }
 
-        private WrongQuestionModel wqm { get; set; }
+        private WrongQuestionModel wqm { get; set; } = new WrongQuestionModel();
 
         public ObservableCollection<OptionsModel> optionsModels { get; set; }
         /// <summary>
@@ -67,6 +67,8 @@ namespace testShell.Views
                 {
                     this.NoWrongQuession.IsVisible = true;
                     this.optionsView.IsVisible = false;
+                    this.activityIndicator.IsRunning = false;
+                    this.activityIndicator.IsVisible = false;
                     return;
                 }
                 this.NoWrongQuession.IsVisible = false;
@@ -104,7 +106,7 @@ namespace testShell.Views
                     {
                         this.comtentSpan.Text = content;
                     }
-                    if (this.wqm.QuestionDt[0].questionsImg != "")
+                    if (this.wqm.QuestionDt[0].questionsImg != null && this.wqm.QuestionDt[0].questionsImg != "")
                     {
                         ImageButton PICqu = new ImageButton();
                         PICqu.Source = "https://www.quizhost.example" + this.wqm.QuestionDt[0].questionsImg;
@@ -229,7 +231,8 @@ namespace testShell.Views
 
         private void CollectionView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (e.CurrentSelection.Count > 0)
+            // Without a loaded question (a failed request) there is nothing to check against.
+            if (e.CurrentSelection.Count > 0 && this.wqm.QuestionDt != null && this.wqm.QuestionDt.Count > 0)
             {
                 this.answerList = new List<string>();
                 if (this.questionsTypeInt == 2)
@@ -257,6 +260,10 @@ namespace testShell.Views
 
         private void Button_Clicked(object sender, EventArgs e)
         {
+            if (this.wqm.QuestionDt == null || this.wqm.QuestionDt.Count == 0)
+            {
+                return;
+            }
             string rightanswer = this.wqm.QuestionDt[0].rightAnswer.Trim().ToUpper();
             if (this.answerList == null)
             {

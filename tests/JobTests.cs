@@ -59,6 +59,11 @@ namespace testShell.Tests
             p.Tap("下一题");
             p.Do("back");
             p.Has("安全生产法律法规 : 4 题 | 50%");
+            p.Tap("安全生产法律法规");
+            p.Tap("下一题");
+            p.Tap("上一题");
+            p.Do("back");
+            p.Has("安全生产法律法规 : 4 题 | 75%");
             p.Tap("进入考试");
             p.SitExam(q => true);
             p.Tap("标记已会");
@@ -157,6 +162,17 @@ namespace testShell.Tests
             p.Has("第 4 题:");
             p.Tap("纠错");
             p.Has("浏览器: https://www.exam-site.example/page/writeerro?id=4");
+            p.Do("back");
+            p.Store.Data.banks[0].topics.Add(new Topic { tqtId = 9, typeName = "新章节" });
+            p.Do("back");
+            p.Tap("新章节");
+            p.Tap("下一题");
+            p.Has("页面: 安全员C证");
+            p.Offline();
+            p.Tap("施工现场安全技术");
+            p.Tap("下一题");
+            p.Has("页面: 安全员C证");
+            p.NoCrash();
         }
 
         [Fact]
@@ -200,6 +216,8 @@ namespace testShell.Tests
             p.ChooseBank();
             p.Tap("收藏");
             p.Has("您还没有收藏过试题");
+            p.Tap("纠错");
+            p.NoCrash();
             p.Register(Phone1);
             p.Buy(Phone1);
             p.Tap("刷题");
@@ -227,6 +245,12 @@ namespace testShell.Tests
             p.Tap("确认");
             p.Has("总数 1 题", "第 1 题:", "对本单位的安全生产工作全面负责");
             Assert.Equal(new[] { 1 }, p.Store.Favourites[1]);
+            p.Quit();
+            p.Offline();
+            p.Start(skipUpdate: false);
+            p.Tap("收藏");
+            p.Tap("显示答案");
+            p.NoCrash();
         }
 
         [Fact]
@@ -266,6 +290,10 @@ namespace testShell.Tests
             p.Tap("进入考试");
             p.Has("标记已会：" + right.Count() + " 题", "剩余：" + (7 - right.Count()) + " 题");
             Assert.DoesNotContain(p.SitExam(q => true), q => right.Contains(q.qId));
+            p.Offline();
+            p.Tap("全部标记已会");
+            p.Tap("确定");
+            p.NoCrash();
         }
 
         [Fact]
@@ -305,6 +333,12 @@ namespace testShell.Tests
             p.Tap("\ue611 收藏");
             p.Has("按钮: \ue60f 已收藏");
             Assert.Equal(new[] { asked[1].qId }, p.Store.Favourites[1]);
+            p.Offline();
+            p.Tap("刷题");
+            p.Tap("错题");
+            p.Tap("显示答案");
+            p.Tap("列表项");
+            p.NoCrash();
         }
 
         [Fact]

@@ -18,6 +18,7 @@ namespace testShell.Tests
         static readonly string[] AppAssemblies = { "Host", "testShell", "Xamarin.Forms.Core", "Xamarin.Forms.Platform", "Xamarin.Forms.Xaml", "Xamarin.Essentials", "Rg.Plugins.Popup", "Xamarin.CommunityToolkit" };
 
         readonly WebApplication server;
+        readonly StringWriter errors = new StringWriter();
         object screen;
         MethodInfo doLine, text, quit;
 
@@ -35,6 +36,7 @@ namespace testShell.Tests
             DataDir = Directory.CreateTempSubdirectory("testShell").FullName;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataDir);
             Environment.SetEnvironmentVariable("GEOLOCATION", geolocation);
+            Console.SetError(errors);
         }
 
         /// <summary>Starts the app (again, after Quit) and answers the start's update offer with 取消.</summary>
@@ -145,6 +147,12 @@ namespace testShell.Tests
         }
 
         public void Quit() => quit?.Invoke(screen, null);
+
+        /// <summary>The phone loses its network: the server stops answering.</summary>
+        public void Offline() => server.StopAsync().GetAwaiter().GetResult();
+
+        /// <summary>No handler of the app threw (the host prints what escapes one as [应用异常]).</summary>
+        public void NoCrash() => Assert.DoesNotContain("[应用异常]", errors.ToString());
 
         public void Dispose()
         {
