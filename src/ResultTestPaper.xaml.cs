@@ -35,7 +35,7 @@ namespace testShell.Views
         //UaId id 用户考试记录表id
         private int UaId { get; set; }
         //全部已会按钮是否开启
-        private bool falg = true;
+        private bool canMark = true;
 
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace testShell.Views
         /// <param name="e"></param>
         private async void Button_Clicked(object sender, EventArgs e)
         {
-            if (falg)
+            if (canMark)
             {
                 Button bt = (Button)sender;
                 // The question id travels in TabIndex, which the template binds to qId.
@@ -128,9 +128,9 @@ namespace testShell.Views
                     else
                     {
                         bt.IsVisible = false;
-                        // Clearing falg makes every single-question button report that all
+                        // Clearing canMark makes every single-question button report that all
                         // questions are already marked.
-                        falg = false;
+                        canMark = false;
                     }
                 }
             }
@@ -151,16 +151,16 @@ namespace testShell.Views
                 // the paper belongs to another user.
                 if (result == "null")
                 {
-                    var mprompt2 = await DisplayAlert("提示", "您未作答", "返回","关闭");
-                    if (mprompt2)
+                    var goBack = await DisplayAlert("提示", "您未作答", "返回","关闭");
+                    if (goBack)
                     {
                         await Navigation.PopAsync();
                     }
                 }
                 else if (result== "no")
                 {
-                    var mprompt2 = await DisplayAlert("提示", "不是您作答的试卷", "返回","关闭");
-                    if (mprompt2)
+                    var goBack = await DisplayAlert("提示", "不是您作答的试卷", "返回","关闭");
+                    if (goBack)
                     {
                         await Navigation.PopAsync();
                     }
@@ -179,65 +179,65 @@ namespace testShell.Views
                     }
                     //获取作答答案
                     string[] userAnswers = resultTestModel.uAnswer[0].Answers.Split('&');
-                    Dictionary<int, string> aS = new Dictionary<int, string>();
+                    Dictionary<int, string> userAnswerById = new Dictionary<int, string>();
                     bool IsAll = false;
                     questionModel = new ObservableCollection<QuestionModel>();
                     rightAnswerId = new List<int>();
                     for (int i = 0; i < userAnswers.Length; i++)
                     {
-                        var as1 = userAnswers[i].Split('=');
-                        int qId = int.Parse(as1[0].ToString());
-                        string qs = as1[1].ToString();
+                        var qIdAnswer = userAnswers[i].Split('=');
+                        int qId = int.Parse(qIdAnswer[0]);
+                        string answer = qIdAnswer[1];
                         // Dictionary.Add throws if the same question id appears twice in the
                         // answer string.
-                        aS.Add(qId, qs);//添加进字典，便于试题选了之后查找问题对应的答案
-                        var mm = resultTestModel.Quessions.Find(s => s.qId == qId);//3:查找用户做题的对应的答案
-                        if (mm != null)
+                        userAnswerById.Add(qId, answer);//添加进字典，便于试题选了之后查找问题对应的答案
+                        var question = resultTestModel.Quessions.Find(q => q.qId == qId);//查找用户做题的对应的答案
+                        if (question != null)
                         {
-                            mm.options = GetOptionsStr(mm.questionsType, mm.options, i + 1);
+                            question.options = GetOptionsStr(question.questionsType, question.options, i + 1);
                             // The number shown is the position in the user's answer string, so an
                             // answer with no matching question leaves a gap in the numbering.
-                            mm.sort = (i + 1);
+                            question.sort = i + 1;
                             // This compares case-insensitively on the raw answers, before Y/N is
                             // turned into A/B. Both sides are converted afterwards, so they stay
                             // consistent.
-                            if (aS[mm.qId].ToUpper() == mm.rightAnswer.ToUpper())
+                            if (userAnswerById[question.qId].ToUpper() == question.rightAnswer.ToUpper())
                             {
                                 // A question with a UserID value is treated as already marked, so
                                 // it is not offered for marking again.
-                                if (!mm.UserID.HasValue)
+                                if (!question.UserID.HasValue)
                                 {
-                                    rightAnswerId.Add(mm.qId);//答对的加入可以标记已会的试题Id中
+                                    rightAnswerId.Add(question.qId);//答对的加入可以标记已会的试题Id中
                                     // The mark-all button is shown only when at least one correct,
                                     // unmarked question exists.
                                     IsAll = true;
                                 }
                             }
                             #region 转化大小写
-                            mm.myOption = ZhuanDaAn(aS[mm.qId].ToUpper());
-                            mm.rightAnswer = ZhuanDaAn(mm.rightAnswer.ToUpper());
+                            question.myOption = ZhuanDaAn(userAnswerById[question.qId].ToUpper());
+                            question.rightAnswer = ZhuanDaAn(question.rightAnswer.ToUpper());
 
                             #endregion
                             #region 获取试题中的图片
-                            mm.imgs = new List<ImgModel>();
-                            if (mm.content.Contains("<img"))
+                            question.imgs = new List<ImgModel>();
+                            if (question.content.Contains("<img"))
                             {
                                 // Image URLs are read before the img tags are stripped from the
                                 // content. After stripping they could no longer be found.
-                                var qimgs = HtmlText.GetHtmlImageUrlList(mm.content);
-                                mm.content = HtmlText.Tohtml(mm.content);//去除img标签
+                                var qimgs = HtmlText.GetHtmlImageUrlList(question.content);
+                                question.content = HtmlText.Tohtml(question.content);//去除img标签
                                 for (int n = 0; n < qimgs.Length; n++)
                                 {
-                                    mm.imgs.Add(new ImgModel { ImgUrl = "https://www.quizbank.example" + qimgs[n] });
+                                    question.imgs.Add(new ImgModel { ImgUrl = "https://www.quizbank.example" + qimgs[n] });
                                 }
                             }
-                            if (mm.questionsImg != null && mm.questionsImg != "")
+                            if (question.questionsImg != null && question.questionsImg != "")
                             {
-                                mm.imgs.Add(new ImgModel { ImgUrl = "https://www.quizbank.example" + mm.questionsImg });
+                                question.imgs.Add(new ImgModel { ImgUrl = "https://www.quizbank.example" + question.questionsImg });
                             }
                             #endregion
 
-                            questionModel.Add(mm);
+                            questionModel.Add(question);
                         }
                     }
 

@@ -54,16 +54,16 @@ namespace testShell.Views
         {
             this.activityIndicator.IsRunning = true;
             this.activityIndicator.IsVisible = true;
-            string m = await this.clientl.Execute(() =>
+            string response = await this.clientl.Execute(() =>
             {
-                return this.clientl.httpClient.GetStringAsync($"{App.HeadUrl }" + "/oastudy/wrongquestions?tid=" + tId.ToString() + "&userid=" + UserId.ToString() + "&qId=" + qId.ToString());
+                return this.clientl.httpClient.GetStringAsync(App.HeadUrl + "/oastudy/wrongquestions?tid=" + tId.ToString() + "&userid=" + UserId.ToString() + "&qId=" + qId.ToString());
             });
             this.wqm = new WrongQuestionModel();
-            if (m != null)
+            if (response != null)
             {
                 // An empty response means this bank has no wrong questions. The placeholder is
                 // shown in place of the options list.
-                if (m == "")
+                if (response == "")
                 {
                     this.NoWrongQuession.IsVisible = true;
                     this.optionsView.IsVisible = false;
@@ -75,7 +75,7 @@ namespace testShell.Views
                 this.optionsView.IsVisible = true;
                 try
                 {
-                    this.wqm = JsonConvert.DeserializeObject<WrongQuestionModel>(m);
+                    this.wqm = JsonConvert.DeserializeObject<WrongQuestionModel>(response);
                     // Only the first entry of QuestionDt is used. Every other handler also reads
                     // QuestionDt[0] as the current question.
                     this.GetOptionsStr(this.wqm.QuestionDt[0].questionsType, this.wqm.QuestionDt[0].options, this.wqm.QuestionDt[0].qId);
@@ -91,12 +91,12 @@ namespace testShell.Views
                     {
                         // Image paths taken from the HTML are relative, so the host is prefixed to
                         // each one. HtmlText.Tohtml supplies the text shown in the span.
-                        string[] holder = HtmlText.GetHtmlImageUrlList(content);
+                        string[] urls = HtmlText.GetHtmlImageUrlList(content);
                         this.comtentSpan.Text = HtmlText.Tohtml(content);
-                        for (int k = 0; k < holder.Length; k++)
+                        for (int k = 0; k < urls.Length; k++)
                         {
                             ImageButton qesImg = new ImageButton();
-                            qesImg.Source = "https://www.quizhost.example" + holder[k];
+                            qesImg.Source = "https://www.quizhost.example" + urls[k];
                             qesImg.Aspect = Aspect.Fill; // 设置图片的缩放方式
                             qesImg.Clicked += OnImageButtonClicked;
                             this.flexLayout.Children.Add(qesImg);
@@ -108,11 +108,11 @@ namespace testShell.Views
                     }
                     if (this.wqm.QuestionDt[0].questionsImg != null && this.wqm.QuestionDt[0].questionsImg != "")
                     {
-                        ImageButton PICqu = new ImageButton();
-                        PICqu.Source = "https://www.quizhost.example" + this.wqm.QuestionDt[0].questionsImg;
-                        PICqu.Aspect = Aspect.Fill; // 设置图片的缩放方式
-                        PICqu.Clicked += OnImageButtonClicked;
-                        this.flexLayout.Children.Add(PICqu);
+                        ImageButton questionImg = new ImageButton();
+                        questionImg.Source = "https://www.quizhost.example" + this.wqm.QuestionDt[0].questionsImg;
+                        questionImg.Aspect = Aspect.Fill; // 设置图片的缩放方式
+                        questionImg.Clicked += OnImageButtonClicked;
+                        this.flexLayout.Children.Add(questionImg);
                     }
                     this.questionsTypeInt = this.wqm.QuestionDt[0].questionsType;
                     // Type 2 is multiple choice and needs multiple selection. Every other type
@@ -161,7 +161,7 @@ namespace testShell.Views
         private async void OnImageButtonClicked(object sender, EventArgs e)
         {
             // 处理图片按钮的点击事件            
-            string imageUrl = ((sender as ImageButton).Source).ToString().Replace("Uri:", "").Trim();
+            string imageUrl = (sender as ImageButton).Source.ToString().Replace("Uri:", "").Trim();
 
             await Navigation.PushPopupAsync(new ShowPhotoPage(imageUrl));// 弹窗
         }
@@ -264,7 +264,6 @@ namespace testShell.Views
             {
                 return;
             }
-            string rightanswer = this.wqm.QuestionDt[0].rightAnswer.Trim().ToUpper();
             if (this.answerList == null)
             {
                 this.answerList = new List<string>();
@@ -335,7 +334,7 @@ namespace testShell.Views
             // then.
             if (this.thisqId != 0)
             {
-                await Browser.OpenAsync($"http://www.quizhost.example/page/writeerro?id={this.thisqId.ToString()}");
+                await Browser.OpenAsync($"http://www.quizhost.example/page/writeerro?id={this.thisqId}");
             }
         }
 
@@ -354,20 +353,20 @@ namespace testShell.Views
                     {
                         string json = System.IO.File.ReadAllText(datapath);
                         LoginUserModel LoginUserModel = JsonConvert.DeserializeObject<LoginUserModel>(json);
-                        var desc = await clientl.Execute(() =>
+                        var response = await clientl.Execute(() =>
                             {
-                                return clientl.httpClient.GetStringAsync($"{App.HeadUrl }" + "/Collect/DelShouCang?qId=" + thisqId.ToString() + "&UserID=" + UserID.ToString() +
+                                return clientl.httpClient.GetStringAsync(App.HeadUrl + "/Collect/DelShouCang?qId=" + thisqId.ToString() + "&UserID=" + UserID.ToString() +
                                     "&guid=" + LoginUserModel.activateGUID);
                             });
-                        if (desc != null)
+                        if (response != null)
                         {
                             // "ok" means the bookmark was removed. "ko" means the saved login was
                             // rejected.
-                            if (desc == "ok")
+                            if (response == "ok")
                             {
                                 this.shouCang.Text = "\ue611 收藏";
                             }
-                            else if (desc == "ko")
+                            else if (response == "ko")
                             {
                                 await this.DisplayAlert("提示", "验证用户失败，重新登录才能取消收藏", "知道啦");
                             }
@@ -380,13 +379,13 @@ namespace testShell.Views
             }
             else
             {
-                var desc = await clientl.Execute(() =>
+                var response = await clientl.Execute(() =>
                     {
-                        return clientl.httpClient.GetStringAsync($"{App.HeadUrl }" + "/Collect/ShouCang?qId=" + thisqId.ToString() + "&UserID=" + UserID.ToString());
+                        return clientl.httpClient.GetStringAsync(App.HeadUrl + "/Collect/ShouCang?qId=" + thisqId.ToString() + "&UserID=" + UserID.ToString());
                     });
-                if (desc != null)
+                if (response != null)
                 {
-                    if (desc == "ok")
+                    if (response == "ok")
                     {
                         this.shouCang.Text = "\ue60f 已收藏";
                     }
@@ -395,15 +394,15 @@ namespace testShell.Views
         }
         private async void SelShouCang(int qId, int uid)
         {
-            var desc = await clientl.Execute(() =>
+            var response = await clientl.Execute(() =>
                 {
-                    return clientl.httpClient.GetStringAsync($"{App.HeadUrl }" + "/Collect/SelShouCang?qId=" + qId.ToString() + "&UserID=" + uid.ToString());
+                    return clientl.httpClient.GetStringAsync(App.HeadUrl + "/Collect/SelShouCang?qId=" + qId.ToString() + "&UserID=" + uid.ToString());
                 });
-            if (desc != null)
+            if (response != null)
             {
                 // "y" means the question is bookmarked. Any other non-null reply shows it as not
                 // bookmarked.
-                if (desc == "y")
+                if (response == "y")
                 {
                     this.shouCang.Text = "\ue60f 已收藏";
                 }
