@@ -25,7 +25,7 @@ namespace testShell.Views
         {
             var thisButton = sender as Button;
             thisButton.IsEnabled = false;
-            string phoneNumber = (this.Content.FindByName<Entry>("phoneNumber")).Text;
+            string phoneNumber = this.phoneNumber.Text;
             string content = await clientl.Execute<string>(() => { return clientl.httpClient.GetStringAsync(App.HeadUrl + "/login/sendtomessage?phoneNumber=" + phoneNumber); });
             if (content != null)
             {

@@ -83,14 +83,14 @@ namespace testShell.Views
 					listPageTypeBinding = new List<ListPageTypeBinding>();
 					foreach (ListPageTypeGroup item in obj)
 					{
-						ListPageTypeBinding lC = new ListPageTypeBinding();
-						lC.Title = item.Title;
-						lC.SubName = item.SubName;
+						ListPageTypeBinding typeGroup = new ListPageTypeBinding();
+						typeGroup.Title = item.Title;
+						typeGroup.SubName = item.SubName;
 						foreach (PageTypeGroupModel x in item.list)
 						{
-							lC.Add(x);
+							typeGroup.Add(x);
 						}
-						listPageTypeBinding.Add(lC);
+						listPageTypeBinding.Add(typeGroup);
 					}
 
 					GroupedView.ItemsSource =  listPageTypeBinding;
@@ -158,7 +158,6 @@ namespace testShell.Views
 
 		async void GetCurrentLocation()
 		{
-			Location location;
 			string dingweiFilename = Path.Combine(App.FolderPath, "dingwei.txt");
 
 			if (File.Exists(dingweiFilename))
@@ -182,7 +181,7 @@ namespace testShell.Views
 				{
 					var request = new GeolocationRequest(GeolocationAccuracy.Medium, TimeSpan.FromSeconds(10));
 					cts = new CancellationTokenSource();
-					location = await Geolocation.GetLocationAsync(request, cts.Token);
+					Location location = await Geolocation.GetLocationAsync(request, cts.Token);
 
 					if (location != null)
 					{
@@ -190,7 +189,7 @@ namespace testShell.Views
 						if (str != null && str != "" && str.Split(',').Length > 1)
 						{
 							areaModel.Province = str.Split(',')[0];
-							areaModel.ProvinceId = Int32.Parse(str.Split(',')[1]);
+							areaModel.ProvinceId = int.Parse(str.Split(',')[1]);
 							dizhiName.Text = areaModel.Province + " >";
 							// Saving the reply means later launches read the file instead of
 							// asking for location again.
@@ -201,14 +200,14 @@ namespace testShell.Views
 				}
 				catch (FeatureNotSupportedException) { }
 				catch (FeatureNotEnabledException) { }
-				catch (PermissionException ex)
+				catch (PermissionException)
 				{
 					if (await DisplayAlert("无法定位", "请手动选择地区（系统将推荐最合适的题库）", "去选择位置", "不选择"))
 					{
 						await Navigation.PushModalAsync(new NavigationPage(new AreaChoose(areaModel.Province)));
 					}
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
 					//向文件中写入数据
 					File.WriteAllText(dingweiFilename, "全国,0");

@@ -40,13 +40,12 @@ namespace testShell.Views
         {
             activityIndicator.IsRunning = true;
             activityIndicator.IsVisible = true;
-            List<MyGradesModel> myGradesModelList = new List<MyGradesModel>();
             string res = await clientl.Execute(() => clientl.httpClient.GetStringAsync(App.HeadUrl + "/test/mygrades?userid=" + UserID.ToString()));
             if (res != null && res != "")
             {
                 try
                 {
-                    myGradesModelList = JsonConvert.DeserializeObject<List<MyGradesModel>>(res);
+                    List<MyGradesModel> myGradesModelList = JsonConvert.DeserializeObject<List<MyGradesModel>>(res);
 
                     // Rebuilds only when the first uaId differs, so reappearing with the same
                     // newest attempt keeps the list as is. If only later entries changed, they are
@@ -60,17 +59,17 @@ namespace testShell.Views
                             // DateTime.Parse uses the device culture; a value it cannot read
                             // throws into the catch below and stops the loop, leaving the list
                             // partly filled.
-                            DateTime daDateTimes = DateTime.Parse(myGradesModel.answerStartTime);
+                            DateTime startTime = DateTime.Parse(myGradesModel.answerStartTime);
                             // Start times in the current year drop the year, e.g. "03-05 14：30";
                             // older ones keep it, e.g. "2021-03-05 14：30". The colon is a
                             // full-width character.
-                            if (dateTimeNow.Year == daDateTimes.Year)
+                            if (dateTimeNow.Year == startTime.Year)
                             {
-                                myGradesModel.answerStartTime = daDateTimes.ToString("MM-dd HH：mm");
+                                myGradesModel.answerStartTime = startTime.ToString("MM-dd HH：mm");
                             }
                             else
                             {
-                                myGradesModel.answerStartTime = daDateTimes.ToString("yyyy-MM-dd HH：mm");
+                                myGradesModel.answerStartTime = startTime.ToString("yyyy-MM-dd HH：mm");
                             }
                             // Names over 16 characters become the first 15 plus "..", so a
                             // 20-character name shows as 17 characters.

@@ -164,30 +164,29 @@ namespace testShell.Views
             {
                 try
                 {
-                    List<pointItem> xmlInfos = new List<pointItem>();
-                    xmlInfos = JsonConvert.DeserializeObject<List<pointItem>>(responses);
+                    List<pointItem> newItems = JsonConvert.DeserializeObject<List<pointItem>>(responses);
                     // Incremental path: same length and same first tId as the shown list. Rows are
                     // replaced where the last practised question, the count or the total differs.
                     // AllCountSpan and count are left as they were.
-                    if (pointItems.Count > 0 && pointItems.Count == xmlInfos.Count && pointItems[0].tId == xmlInfos[0].tId)
+                    if (pointItems.Count > 0 && pointItems.Count == newItems.Count && pointItems[0].tId == newItems[0].tId)
                     {
-                        for (int i = 0; i < xmlInfos.Count; i++)
+                        for (int i = 0; i < newItems.Count; i++)
                         {
-                            if (pointItems[i].qId != xmlInfos[i].qId || pointItems[i].count != xmlInfos[i].count || pointItems[i].all != xmlInfos[i].all)
+                            if (pointItems[i].qId != newItems[i].qId || pointItems[i].count != newItems[i].count || pointItems[i].all != newItems[i].all)
                             {
                                 // Progress as a 0..1 ratio rounded to two places for the
                                 // ProgressBar, e.g. count 7 of all 20 gives 0.35, shown as "35%".
                                 // A topic with no questions has no progress.
-                                xmlInfos[i].baifen = xmlInfos[i].all > 0 ? Math.Round((double)xmlInfos[i].count / (double)xmlInfos[i].all, 2) : 0;
-                                if (xmlInfos[i].baifen != 0)
+                                newItems[i].baifen = newItems[i].all > 0 ? Math.Round((double)newItems[i].count / newItems[i].all, 2) : 0;
+                                if (newItems[i].baifen != 0)
                                 {
-                                    xmlInfos[i].baifenStr = (xmlInfos[i].baifen * 100).ToString() + "%";
+                                    newItems[i].baifenStr = (newItems[i].baifen * 100).ToString() + "%";
                                 }
                                 else
                                 {
-                                    xmlInfos[i].baifenStr = "0";
+                                    newItems[i].baifenStr = "0";
                                 }
-                                pointItems[i] = xmlInfos[i];
+                                pointItems[i] = newItems[i];
                             }
                         }
                         activityIndicator.IsRunning = false;
@@ -202,10 +201,10 @@ namespace testShell.Views
                     // is later passed to payPage, so it must be reset before summing.
                     count = 0;
                     pointItems.Clear();
-                    foreach (var item in xmlInfos)
+                    foreach (var item in newItems)
                     {
                         count += item.all;
-                        item.baifen = item.all > 0 ? Math.Round((double)item.count / (double)item.all, 2) : 0;
+                        item.baifen = item.all > 0 ? Math.Round((double)item.count / item.all, 2) : 0;
                         if (item.baifen != 0)
                         {
                             item.baifenStr = (item.baifen * 100).ToString() + "%";
@@ -502,13 +501,13 @@ namespace testShell.Views
         private async void wrongCount_Clicked(object sender, EventArgs e)
         {
             //导航到错题库
-            await Shell.Current.GoToAsync($"//shuati/cuotiTab/wronglianxiView");
+            await Shell.Current.GoToAsync("//shuati/cuotiTab/wronglianxiView");
         }
 
         private async void kaoCount_Clicked(object sender, EventArgs e)
         {
             //导航到考试记录
-            await Shell.Current.GoToAsync($"//shuati/chengjiTab/mygradesView");
+            await Shell.Current.GoToAsync("//shuati/chengjiTab/mygradesView");
         }
 
         private async void OnRefresh(object sender, EventArgs e)

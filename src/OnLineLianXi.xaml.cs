@@ -50,9 +50,9 @@ namespace testShell.Views
             activityIndicator.IsRunning = true;
             activityIndicator.IsVisible = true;
             thisqId = qId;
-            // Execute returns null when the request yields nothing usable; in that case no
-            // question state is touched and only the spinner is stopped.
-            string response = await clientl.Execute(() => clientl.httpClient.GetStringAsync(App.HeadUrl + "/oastudy/LianXiNewV1?" + "" + "Id=" + qId + "&UserID=" + UserId + "&tId=" + tId));
+            // Execute returns null when the request fails; the page is then left without a
+            // question, and only the spinner is stopped.
+            string response = await clientl.Execute(() => clientl.httpClient.GetStringAsync(App.HeadUrl + "/oastudy/LianXiNewV1?Id=" + qId + "&UserID=" + UserId + "&tId=" + tId));
             // A later tap has asked for another question meanwhile; its reply is the one shown.
             if (qId != thisqId)
             {
@@ -473,9 +473,9 @@ namespace testShell.Views
             {
                 // The jump asks the server for the question id at position num within this tId and
                 // tqtId; 0 means no such question.
-                string response = await clientl.Execute(() => clientl.httpClient.GetStringAsync(App.HeadUrl + "/oastudy/TiaoZhuanShiTi?" + "" +
+                string response = await clientl.Execute(() => clientl.httpClient.GetStringAsync(App.HeadUrl + "/oastudy/TiaoZhuanShiTi?" +
                                                                                                 "tId=" + lianXiModel.Question[0].tId +
-                                                                                                "&tqtId=" + int.Parse(lianXiModel.Question[0].tqtId) + "" + "&num=" + num));
+                                                                                                "&tqtId=" + int.Parse(lianXiModel.Question[0].tqtId) + "&num=" + num));
                 if (response != null)
                 {
                     var qid = int.Parse(response);
@@ -513,7 +513,7 @@ namespace testShell.Views
                         LoginUserModel LoginUserModel = JsonConvert.DeserializeObject<LoginUserModel>(
                             System.IO.File.ReadAllText(filePath));
 
-                        string response = await clientl.Execute(() => clientl.httpClient.GetStringAsync(App.HeadUrl + "/Collect/DelShouCang?" + "" +
+                        string response = await clientl.Execute(() => clientl.httpClient.GetStringAsync(App.HeadUrl + "/Collect/DelShouCang?" +
                                                                                                         "qId=" + thisqId + "&UserID=" + UserID + "&guid=" +
                                                                                                         LoginUserModel.activateGUID));
                         if (response != null)
@@ -535,7 +535,7 @@ namespace testShell.Views
             }
             else
             {
-                string response = await clientl.Execute(() => clientl.httpClient.GetStringAsync(App.HeadUrl + "/Collect/ShouCang?" + "qId=" + thisqId + "&UserID=" + UserID));
+                string response = await clientl.Execute(() => clientl.httpClient.GetStringAsync(App.HeadUrl + "/Collect/ShouCang?qId=" + thisqId + "&UserID=" + UserID));
                 if (response != null)
                 {
                     if (response == "ok")
@@ -551,7 +551,7 @@ namespace testShell.Views
         {
             // Only "y" marks a bookmarked question; any other non-null reply resets the button to
             // the unbookmarked state.
-            string response = await clientl.Execute(() => clientl.httpClient.GetStringAsync(App.HeadUrl + "/Collect/SelShouCang?" + "qId=" + qId + "&UserID=" + uid));
+            string response = await clientl.Execute(() => clientl.httpClient.GetStringAsync(App.HeadUrl + "/Collect/SelShouCang?qId=" + qId + "&UserID=" + uid));
             if (response != null)
             {
                 if (response == "y")

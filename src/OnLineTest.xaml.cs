@@ -76,11 +76,11 @@ namespace testShell.Views
                 IsFirst++;
             }
             
-            int c = onLineTestViewModel.OnLineTestModel.dtQuessions[ListTestCarousel.Position].qId;
+            int qId = onLineTestViewModel.OnLineTestModel.dtQuessions[ListTestCarousel.Position].qId;
 
-            if (dcAnswer.ContainsKey(c))
+            if (dcAnswer.ContainsKey(qId))
             {
-                MyselectLable.Text = "已选择：" + ZhuanDaAn(dcAnswer[c]);
+                MyselectLable.Text = "已选择：" + ZhuanDaAn(dcAnswer[qId]);
             }
             else
             {
@@ -164,7 +164,7 @@ namespace testShell.Views
         /// <param name="e"></param>
         private async void OnImageButtonClicked(object sender, EventArgs e)
         {
-            ImageButton imgButton = (sender as ImageButton);
+            ImageButton imgButton = sender as ImageButton;
             string url = imgButton.Source.ToString().Replace("Uri:", "").Trim();
             await Navigation.PushPopupAsync(new ShowPhotoPage(url));            
         }
@@ -198,11 +198,10 @@ namespace testShell.Views
                 }
                 foreach (var item in dcAnswer)
                 {
-                    QuestionModel model = new QuestionModel();
-                    model = onLineTestViewModel.OnLineTestModel.dtQuessions.Find(u => u.qId == item.Key);//根据试题编号查找试题数据
+                    QuestionModel model = onLineTestViewModel.OnLineTestModel.dtQuessions.Find(u => u.qId == item.Key);//根据试题编号查找试题数据
                     if (model.rightAnswer.ToLower() == item.Value.ToLower())//如果答案一样给试卷分数增加
                     {
-                        int qtype = int.Parse(model.questionsType.ToString());
+                        int qtype = model.questionsType;
                         int fenshu = dcscore[qtype];
                         int_score += fenshu;
                     }

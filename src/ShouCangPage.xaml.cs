@@ -91,7 +91,7 @@ namespace testShell.Views {
                     //是否有上次浏览记录
                     if (Preferences.ContainsKey("shoucang"))
                     {
-                        string cuoTiNum = Preferences.Get("shoucang", "default_value").ToString();
+                        string cuoTiNum = Preferences.Get("shoucang", "default_value");
 
                         // This throws if the stored value is not an integer. GetQuessionByNum
                         // always writes a plain number to this key, and the login handler writes
@@ -161,7 +161,7 @@ namespace testShell.Views {
                     {
                         collectModel = JsonConvert.DeserializeObject<CollectModel>(result);
                     }
-                    catch(Exception ex) { }
+                    catch(Exception) { }
                     // A reply that holds no question shows nothing new, as a failed request does,
                     // and leaves collectModel null so that the next OnAppearing loads it again.
                     if (collectModel == null || collectModel.question == null || collectModel.question.Count == 0)
@@ -479,14 +479,14 @@ namespace testShell.Views {
 
         private async void Button_Clicked_1(object sender, EventArgs e)
         {
-            string num = NumQuession.Text;
-            int Num = 0;
+            string numCheck = NumQuession.Text;
+            int num = 0;
 
-            if (int.TryParse(num, out Num))
+            if (int.TryParse(numCheck, out num))
             {
-                if (Num > 0 && Num <= ShouCangCount)
+                if (num > 0 && num <= ShouCangCount)
                 {
-                    GetQuessionByNum(Num);
+                    GetQuessionByNum(num);
                 }
                 else
                 {
@@ -528,7 +528,6 @@ namespace testShell.Views {
         {
             if (collectModel != null && collectModel.question != null)
             {
-                string selecteStr = collectModel.question[0].rightAnswer.Trim().ToUpper();
                 if(answerList == null)
                 {
                     answerList = new List<string>();

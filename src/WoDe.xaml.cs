@@ -96,19 +96,18 @@ namespace testShell.Views
         {
             activityIndicator.IsRunning = true;
             activityIndicator.IsVisible = true;
-            List<MyTestModel> hRews = new List<MyTestModel>();
             var content = await clientl.Execute<string>(() => clientl.httpClient.GetStringAsync(App.HeadUrl + "/test/mytest?userid=" + UserID));
             if (content != null && content != "")
             {
                 try
                 {
-                    hRews = JsonConvert.DeserializeObject<List<MyTestModel>>(content);
+                    List<MyTestModel> myTestList = JsonConvert.DeserializeObject<List<MyTestModel>>(content);
                     // Cleared only after parsing succeeds, so a malformed response leaves the
                     // previous list on screen.
                     myTest.Clear();
        
                     
-                    foreach (var item in hRews)
+                    foreach (var item in myTestList)
                     {
                         // The bank matching the current OAStudy.tId gets one icon-font glyph, and
                         // every other bank gets the other.

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Reflection;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -21,9 +20,8 @@ namespace testShell
             {
                 if (folderPath == null)
                 {
-                    // Resolved once and cached; Path.Combine with one argument returns it
-                    // unchanged.
-                    folderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
+                    // Resolved once and cached.
+                    folderPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                 }
                 return folderPath;
             }
